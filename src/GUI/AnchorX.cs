@@ -1,0 +1,7 @@
+namespace CircuitCracker.UI
+{
+    public enum AnchorX
+    {
+        Left, Center, Right, Stretch
+    }
+}

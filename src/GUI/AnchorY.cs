@@ -1,0 +1,7 @@
+namespace CircuitCracker.UI
+{
+    public enum AnchorY
+    {
+        Top, Center, Bottom, Stretch
+    }
+}

@@ -1,0 +1,7 @@
+namespace CircuitCracker.LevelObjects
+{
+    interface IClickable
+    {
+        void OnClick();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CircuitCracker.LevelObjects
+{
+    interface IDamageable
+    {
+        void Damage();
+    }
+}

@@ -1,0 +1,8 @@
+namespace CircuitCracker.LevelObjects
+{
+    interface IHoverable
+    {
+        void OnMouseEnter();
+        void OnMouseExit();
+    }
+}

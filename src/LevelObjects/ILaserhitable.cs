@@ -1,0 +1,7 @@
+namespace CircuitCracker.LevelObjects
+{
+    interface ILaserhitable
+    {
+        void LaserHit();
+    }
+}

@@ -1,0 +1,8 @@
+namespace CircuitCracker.LevelObjects
+{
+    interface ITeleportable
+    {
+        void TeleportAdd();
+        void TeleportRemove();
+    }
+}

@@ -1,0 +1,12 @@
+namespace CircuitCracker
+{
+    enum Gate
+    {
+        None,
+        Not,
+        And,
+        Or,
+        Xor,
+        Toggle
+    }
+}

@@ -1,0 +1,10 @@
+namespace CircuitCracker
+{
+    enum Mode
+    {
+        Wire,
+        Gate,
+        Wall,
+        Object
+    }
+}

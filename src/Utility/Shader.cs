@@ -1,0 +1,7 @@
+namespace CircuitCracker
+{
+    enum Shader : int
+    {
+        None, Invert, Dissolve, Materialize, Teleport, Ants, Curve, CircleSegment
+    }
+}
