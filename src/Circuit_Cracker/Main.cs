@@ -154,7 +154,7 @@ namespace CircuitCracker
 
             Stats.LoadStats();
 
-            string levelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Levels\title screen.level");
+            string levelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Levels", "title screen.level");
             if (File.Exists(levelPath))
                 levelManager.LoadLevel(levelPath, false);
             else

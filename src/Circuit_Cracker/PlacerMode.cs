@@ -11,7 +11,7 @@ namespace CircuitCracker
         public bool inverted;
         public Rectangle? decalSprite;
 
-        public PlacerMode(Mode mode, Rectangle sprite, int id, bool canRotate, Rectangle? decalSprite = null, bool inverted = false)
+        public PlacerMode(Mode mode, Rectangle sprite, int id, bool canRotate = false, Rectangle? decalSprite = null, bool inverted = false)
         {
             this.mode = mode;
             this.sprite = sprite;

@@ -19,7 +19,7 @@ namespace CircuitCracker
         public Color color = Color.White;
         public Vector2 scale = Vector2.One / 32;
 
-        public Sprite(Rectangle rect, Point tilePos, int facing, float sortOrder, Color color = default(Color))
+        public Sprite(Rectangle rect, Point tilePos, int facing = 0, float sortOrder = .5f, Color color = default(Color))
             : this(rect, tilePos.ToVector2(), facing * facing2rad, sortOrder, color) { }
 
         public Sprite(Rectangle rect, Vector2 position, float rotation, float sortOrder, Color color = default(Color))

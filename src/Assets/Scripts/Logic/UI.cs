@@ -10,7 +10,7 @@ namespace CircuitCracker.UI
         private Action callback;
         private bool animate = true;
 
-        public Button(string text, Action callback) : base(text, false) { SetCallback(callback); }
+        public Button(string text, Action callback = null) : base(text, false) { SetCallback(callback); }
         public void SetCallback(Action callback) { this.callback = callback; }
         public void SetAnimation(bool active) { this.animate = active; }
 
@@ -111,13 +111,13 @@ namespace CircuitCracker.UI
             if (!showing) blocker.SetVisible(false);
         }
         
-        public static void ShowTitle(string text, float duration, Action callback)
+        public static void ShowTitle(string text, float duration = 2, Action callback = null)
         {
             queue.Enqueue(new QueueData(text, callback, QueueType.Title, duration));
             TryShow();
         }
 
-        public static void ShowDialogBox(string text, Action callback)
+        public static void ShowDialogBox(string text, Action callback = null)
         {
             queue.Enqueue(new QueueData(text, callback, QueueType.DialogBox));
             TryShow();
