@@ -174,14 +174,18 @@ namespace CircuitCracker.Tests
             return On(() => Get<Rectangle>(element, "rect").Center + game.Window.Position);
         }
 
-        /// <summary>The red of a pixel on the screen</summary>
-        public static int Red(Point screen)
+        /// <summary>The pixels of an area of the screen, row by row</summary>
+        public static List<Color> Pixels(Rectangle area)
         {
             string shot = Path.Combine(Path.GetTempPath(), "circuitcracker-shot.png");
             Process.Start("import", $"-window root {shot}").WaitForExit();
-            var info = new ProcessStartInfo("convert", $"{shot} -format %[fx:int(255*p{{{screen.X},{screen.Y}}}.r)] info:") { RedirectStandardOutput = true };
+            var info = new ProcessStartInfo("convert", $"{shot} -crop {area.Width}x{area.Height}+{area.X}+{area.Y} -depth 8 txt:-") { RedirectStandardOutput = true };
+            var pixels = new List<Color>();
             using (var p = Process.Start(info))
-                return int.Parse(p.StandardOutput.ReadToEnd());
+                foreach (string line in p.StandardOutput.ReadToEnd().Split('\n'))
+                    if (line.IndexOf('#') is int i && i > 0)
+                        pixels.Add(new Color(Convert.ToInt32(line.Substring(i + 1, 2), 16), Convert.ToInt32(line.Substring(i + 3, 2), 16), Convert.ToInt32(line.Substring(i + 5, 2), 16)));
+            return pixels;
         }
 
         /// <summary>A field of an object (or of a type, for a static one), whatever its access</summary>

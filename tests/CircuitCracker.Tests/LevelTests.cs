@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using CircuitCracker.LevelObjects;
+using CircuitCracker.UI;
+using Microsoft.Xna.Framework;
+using Xunit;
+using static CircuitCracker.Tests.GameFixture;
+
+namespace CircuitCracker.Tests
+{
+    [Collection("Game")]
+    public class LevelTests
+    {
+        static string Current() => Get<string>(LevelManager.instance, "currentLevel");
+        static object Button(LevelTile tile) => Get<object>(tile.obj, "button");
+        static bool Disabled(object button) => Get<bool>(button, "disabled");
+        static Rectangle Sprite(object button) => Get<Sprite>(button, "sprite").rect;
+        static bool Visible(string field) => Get<UIElement>(typeof(CommonUI), field).Visible;
+
+        // a hub whose link at (4,4) is unlocked by a NOT gate at (5,4), and a level whose player walks right onto its goal
+        static void LoadHub(string level, Level target = null)
+        {
+            (target ?? new Level().Obj(2, 2, 3).Obj(5, 2, 4)).Write(level);
+            Load(new Level().Obj(4, 4, 15, data: level).Bits(4, 4, 0, 2).Bits(5, 4, 0, 8, Gate.Not), "hub");
+            Assert.True(Until(() => !Disabled(Button(LevelManager.instance.levelMap[4, 4]))));
+        }
+
+        [Fact]
+        public void ShippedLevelsLoadAndTogetherHoldEveryObject()
+        {
+            var types = new System.Collections.Generic.HashSet<Type>();
+            foreach (string path in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Levels"), "*.level"))
+            {
+                CloseDialogs();
+                On(() => LevelManager.instance.LoadLevel(path, false));
+                Assert.Equal(Path.GetFileNameWithoutExtension(path), On(Current));
+                var tiles = On(() => LevelManager.instance.levelMap.Cast<LevelTile>().Where(t => t.ObjId >= 0).ToArray());
+                Assert.NotEmpty(tiles);
+                Assert.All(tiles, t => Assert.IsType(TilePlacer.objectTypes[t.ObjId], t.obj));
+                types.UnionWith(tiles.Select(t => t.obj.GetType()));
+            }
+            Assert.Equal(TilePlacer.objectTypes.Length, types.Count);
+        }
+
+        [Fact]
+        public void LinkLoadsLevelAndClearingComesBackWithLinkComplete()
+        {
+            LoadHub("clear-me");
+            MoveTo(ScreenPos(new Vector2(4, 4)));
+            Assert.True(Visible("imageTooltip"));
+
+            Click(new Vector2(4, 4));
+            Assert.Equal("clear-me", On(Current));
+            Assert.Equal("clear-me", Get<string>(Get<object>(typeof(CommonUI), "title"), "text"));
+            Until(() => !Game.paused);
+            Xdo("keydown d");
+            Assert.True(Until(() => Get<string>(Get<object>(typeof(CommonUI), "title"), "text") == "Level Cleared"));
+            Xdo("keyup d");
+            Assert.True(Until(() => Current() == "hub"));
+
+            Assert.True(Stats.HasClearedLevel("clear-me"));
+            Assert.Equal(Sprites.LevelLinkComplete, On(() => Sprite(Button(LevelManager.instance.levelMap[4, 4]))));
+            Assert.True(Tile(4, 4).source);
+        }
+
+        [Fact]
+        public void BackReturnsToLevelBeforeAndIsDisabledWithoutOne()
+        {
+            LoadHub("back-from");
+            var back = Get<LevelButton[]>(LevelManager.instance, "menuItems")[0];
+            Assert.True(Disabled(back));
+            Click(new Vector2(4, 4));
+            Assert.False(Disabled(back));
+
+            CloseDialogs();
+            MoveTo(ScreenPos(new Vector2(0, -1)));
+            Assert.True(Visible("imageTooltip"));
+            Click(new Vector2(0, -1));
+            Assert.Equal("hub", On(Current));
+            Assert.True(Disabled(back));
+        }
+
+        [Fact]
+        public void LockedLinkUnlocksOnlyWhenPoweredAndMissingFileShowsDialog()
+        {
+            Load(new Level().Obj(4, 4, 15, data: "nowhere").Bits(4, 4, 0, 2).Bits(5, 4, 0, 8, Gate.Not).Obj(8, 4, 15, data: "hub"));
+            Assert.True(Until(() => !Disabled(Button(LevelManager.instance.levelMap[4, 4]))));
+            Assert.Equal(Sprites.LevelLinkUnlocked, On(() => Sprite(Button(Tile(4, 4)))));
+            Assert.Equal(Sprites.LevelLinkLocked, On(() => Sprite(Button(Tile(8, 4)))));
+
+            Click(new Vector2(8, 4));
+            Assert.Equal("test", On(Current));
+            Assert.Null(On(DialogText));
+            Click(new Vector2(4, 4));
+            Assert.Equal("test", On(Current));
+            Assert.StartsWith("Could not find the file", On(DialogText));
+        }
+
+        [Fact]
+        public void WinBlockPoweredWithGoalsMetIsClickedToClear()
+        {
+            LoadHub("win", new Level().Obj(2, 2, 3).Obj(5, 2, 4).Obj(8, 8, 11).Bits(8, 8, 0, 2).Bits(9, 8, 0, 8, Gate.Not));
+            Click(new Vector2(4, 4));
+            Until(() => !Game.paused);
+            Hold("d", 30);
+            Assert.True(Until(() => !Disabled(Button(LevelManager.instance.levelMap[8, 8]))));
+            Assert.Equal("win", On(Current));
+            Assert.False(Stats.HasClearedLevel("win"));
+
+            Click(new Vector2(8, 8));
+            Assert.True(Until(() => Current() == "hub"));
+            Assert.True(Stats.HasClearedLevel("win"));
+        }
+
+        [Fact]
+        public void MessageBoxShowsItsMessageWhenPoweredAndOnClick()
+        {
+            Load(new Level().Obj(5, 5, 17, color: 2).Bits(5, 5, 0, 2).Bits(6, 5, 0, 8, Gate.Not));
+            Assert.True(Until(() => DialogText() != null));
+            Assert.Equal("Press R or the reset button to restart a level.", On(DialogText));
+            Hold("Return", 2);
+            Assert.Null(On(DialogText));
+            Click(new Vector2(5, 5));
+            Assert.Equal("Press R or the reset button to restart a level.", On(DialogText));
+        }
+    }
+}
