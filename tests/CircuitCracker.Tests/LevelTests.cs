@@ -17,11 +17,12 @@ namespace CircuitCracker.Tests
         static bool Disabled(object button) => Get<bool>(button, "disabled");
         static Rectangle Sprite(object button) => Get<Sprite>(button, "sprite").rect;
         static bool Visible(string field) => Get<UIElement>(typeof(CommonUI), field).Visible;
+        static string Title() => Get<string>(Get<object>(typeof(CommonUI), "title"), "text");
 
-        // a hub whose link at (4,4) is unlocked by a NOT gate at (5,4), and a level whose player walks right onto its goal
-        static void LoadHub(string level, Level target = null)
+        // a hub whose link at (4,4), to the level given, is unlocked by a NOT gate at (5,4)
+        static void LoadHub(string level, Level target)
         {
-            (target ?? new Level().Obj(2, 2, 3).Obj(5, 2, 4)).Write(level);
+            target.Write(level);
             Load(new Level().Obj(4, 4, 15, data: level).Bits(4, 4, 0, 2).Bits(5, 4, 0, 8, Gate.Not), "hub");
             Assert.True(Until(() => !Disabled(Button(LevelManager.instance.levelMap[4, 4]))));
         }
@@ -44,30 +45,41 @@ namespace CircuitCracker.Tests
         }
 
         [Fact]
-        public void LinkLoadsLevelAndClearingComesBackWithLinkComplete()
+        public void LinkFromTitleScreenLoadsLevelAndClearingComesBackWithLinkComplete()
         {
-            LoadHub("clear-me");
-            MoveTo(ScreenPos(new Vector2(4, 4)));
+            CloseDialogs();
+            On(() => LevelManager.instance.LoadLevel(Path.Combine(AppContext.BaseDirectory, "Levels", "title screen.level"), false));
+            Assert.True(Until(() => DialogText() != null));
+            CloseDialogs();
+            MoveTo(ScreenPos(new Vector2(7, 8)));
             Assert.True(Visible("imageTooltip"));
 
-            Click(new Vector2(4, 4));
-            Assert.Equal("clear-me", On(Current));
-            Assert.Equal("clear-me", Get<string>(Get<object>(typeof(CommonUI), "title"), "text"));
-            Until(() => !Game.paused);
+            Click(new Vector2(7, 8));
+            Assert.Equal("1 - first steps", On(Current));
+            Assert.Equal("1 - first steps", Title());
+            Assert.True(Until(() => DialogText() != null));
+            CloseDialogs();
+            // push the crate onto the plate that opens the door, then go down and through the door onto the goal
+            var player = (Moveable)Tile(11, 7).obj;
+            var crate = (Moveable)Tile(14, 7).obj;
             Xdo("keydown d");
-            Assert.True(Until(() => Get<string>(Get<object>(typeof(CommonUI), "title"), "text") == "Level Cleared"));
+            Assert.True(Until(() => crate.position.X > 16.9f));
+            Xdo("keyup d keydown s");
+            Assert.True(Until(() => player.position.Y > 7.9f));
+            Xdo("keyup s keydown d");
+            Assert.True(Until(() => Title() == "Level Cleared"));
             Xdo("keyup d");
-            Assert.True(Until(() => Current() == "hub"));
+            Assert.True(Until(() => Current() == "title screen"));
 
-            Assert.True(Stats.HasClearedLevel("clear-me"));
-            Assert.Equal(Sprites.LevelLinkComplete, On(() => Sprite(Button(LevelManager.instance.levelMap[4, 4]))));
-            Assert.True(Tile(4, 4).source);
+            Assert.True(Stats.HasClearedLevel("1 - first steps"));
+            Assert.Equal(Sprites.LevelLinkComplete, On(() => Sprite(Button(Tile(7, 8)))));
+            Assert.True(Tile(7, 8).source);
         }
 
         [Fact]
         public void BackReturnsToLevelBeforeAndIsDisabledWithoutOne()
         {
-            LoadHub("back-from");
+            LoadHub("back-from", new Level());
             var back = Get<LevelButton[]>(LevelManager.instance, "menuItems")[0];
             Assert.True(Disabled(back));
             Click(new Vector2(4, 4));
