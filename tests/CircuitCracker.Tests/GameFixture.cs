@@ -107,7 +107,7 @@ namespace CircuitCracker.Tests
         /// </summary>
         public static void RunProgram(bool withLevels, Action<Process, string, string> drive)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "circuitcracker-run");
+            string dir = Path.Combine(Path.GetTempPath(), "circuitcracker-run-" + Environment.ProcessId);
             if (Directory.Exists(dir))
                 Directory.Delete(dir, true);
             foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories))
@@ -177,7 +177,7 @@ namespace CircuitCracker.Tests
         /// <summary>The pixels of an area of the screen, row by row</summary>
         public static List<Color> Pixels(Rectangle area)
         {
-            string shot = Path.Combine(Path.GetTempPath(), "circuitcracker-shot.png");
+            string shot = Path.Combine(Path.GetTempPath(), "circuitcracker-shot-" + Environment.ProcessId + ".png");
             Process.Start("import", $"-window root {shot}").WaitForExit();
             var info = new ProcessStartInfo("convert", $"{shot} -crop {area.Width}x{area.Height}+{area.X}+{area.Y} -depth 8 txt:-") { RedirectStandardOutput = true };
             var pixels = new List<Color>();
@@ -294,7 +294,7 @@ namespace CircuitCracker.Tests
 
         public string Write(string name)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "circuitcracker-tests");
+            string dir = Path.Combine(Path.GetTempPath(), "circuitcracker-tests-" + Environment.ProcessId);
             Directory.CreateDirectory(dir);
             string path = Path.Combine(dir, name + ".level");
             using (var file = File.Create(path))

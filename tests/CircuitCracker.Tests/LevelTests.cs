@@ -17,6 +17,13 @@ namespace CircuitCracker.Tests
         static bool Disabled(object button) => Get<bool>(button, "disabled");
         static Rectangle Sprite(object button) => Get<Sprite>(button, "sprite").rect;
         static bool Visible(string field) => Get<UIElement>(typeof(CommonUI), field).Visible;
+        // the thumbnail shows; the UI takes its place from the frame after (till then it may stand under the mouse)
+        static bool HoverShowsThumbnail(Vector2 tile)
+        {
+            MoveTo(ScreenPos(tile));
+            return Until(() => Visible("imageTooltip") && !UIElement.IsMouseOverUI());
+        }
+
         static string Title() => Get<string>(Get<object>(typeof(CommonUI), "title"), "text");
 
         // a hub whose link at (4,4), to the level given, is unlocked by a NOT gate at (5,4)
@@ -41,6 +48,8 @@ namespace CircuitCracker.Tests
                 Assert.All(tiles, t => Assert.IsType(TilePlacer.objectTypes[t.ObjId], t.obj));
                 types.UnionWith(tiles.Select(t => t.obj.GetType()));
             }
+            Load(new Level());
+            CloseDialogs();
             Assert.Equal(TilePlacer.objectTypes.Length, types.Count);
         }
 
@@ -49,10 +58,15 @@ namespace CircuitCracker.Tests
         {
             CloseDialogs();
             On(() => LevelManager.instance.LoadLevel(Path.Combine(AppContext.BaseDirectory, "Levels", "title screen.level"), false));
-            Assert.True(Until(() => DialogText() != null));
-            CloseDialogs();
-            MoveTo(ScreenPos(new Vector2(7, 8)));
-            Assert.True(Visible("imageTooltip"));
+            string shown;
+            do
+            {
+                Assert.True(Until(() => DialogText() != null));
+                shown = On(DialogText);
+                CloseDialogs();
+            }
+            while (shown != "Click on a tile with a green arrow to play!");
+            Assert.True(HoverShowsThumbnail(new Vector2(7, 8)));
 
             Click(new Vector2(7, 8));
             Assert.Equal("1 - first steps", On(Current));
@@ -86,8 +100,7 @@ namespace CircuitCracker.Tests
             Assert.False(Disabled(back));
 
             CloseDialogs();
-            MoveTo(ScreenPos(new Vector2(0, -1)));
-            Assert.True(Visible("imageTooltip"));
+            Assert.True(HoverShowsThumbnail(new Vector2(0, -1)));
             Click(new Vector2(0, -1));
             Assert.Equal("hub", On(Current));
             Assert.True(Disabled(back));

@@ -61,10 +61,10 @@ namespace CircuitCracker.Tests
             Load(new Level());
             var tooltip = Get<TextBox>(typeof(CommonUI), "tooltip");
             MoveTo(ScreenPos(new Vector2(3, -1)));
-            Assert.True(tooltip.Visible);
+            Assert.True(Until(() => tooltip.Visible));
             Assert.Equal("Reset (R)", Get<string>(tooltip, "text"));
             MoveTo(ScreenPos(new Vector2(10, 10)));
-            Assert.False(tooltip.Visible);
+            Assert.True(Until(() => !tooltip.Visible));
         }
 
         [Fact]
