@@ -2,7 +2,7 @@
 """Writes the placeholder content of src/Content/ as MonoGame 3.8 DesktopGL .xnb files:
 sprites16x16 (256x256 Color texture, grey 32x32 cells with a darker 1 px edge), the GLSL
 effects (MGFX v10, pixel shader only, SpriteBatch's vertex shader kept) and the sounds
-(0.15 s of 16-bit mono silence). Layouts: /work/shared/notes/monogame-here.md.
+(0.15 s of 16-bit mono silence).
 Run: python3 tools/content/make_content.py   (from anywhere)
 The fonts (font.xnb, fontBig.xnb) come from the .spritefont files beside this script:
   dotnet tool install dotnet-mgcb --version 3.8.3 --tool-path /tmp/mgcb
