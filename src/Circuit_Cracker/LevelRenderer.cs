@@ -118,7 +118,7 @@ namespace CircuitCracker
             }
 
             thumbnail = new RenderTarget2D(device, 272, 144);
-            Resize(Game.settings.resolutionWidth, Game.settings.resolutionHeight);
+            Resize(device.Viewport.Width, device.Viewport.Height);
         }
 
         public void InitLevelRenderer(LevelTile[,] levelMap, Point levelSize)
@@ -210,7 +210,7 @@ namespace CircuitCracker
             DrawThumbnailBackground();
             DrawWires();
             device.SetRenderTarget(null);
-            Resize(Game.settings.resolutionWidth, Game.settings.resolutionHeight);
+            Resize(device.Viewport.Width, device.Viewport.Height);
 
             levelMap = oldMap;
             return thumbnail;

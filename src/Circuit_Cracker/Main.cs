@@ -83,7 +83,7 @@ namespace CircuitCracker
                 graphics.IsFullScreen = fullscreen;
                 graphics.ApplyChanges();
             }
-            levelRenderer?.Resize(width, height);
+            levelRenderer?.Resize(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
             if (!Window.IsBorderless)
                 Window.IsBorderless = true;
         }
@@ -212,11 +212,11 @@ namespace CircuitCracker
                     Moveable.Update();
 
                     timeSinceLastTick += delta;
-                    if (timeSinceLastTick >= tickTime)
+                    while (timeSinceLastTick >= tickTime)
                     {
                         timeSinceLastTick -= tickTime;
 
-                        Stats.AddTime(delta);
+                        Stats.AddTime(tickTime);
                         world.Step(delta);
                         wireLogic.UpdateWires();
                         levelManager.UpdateObjects();

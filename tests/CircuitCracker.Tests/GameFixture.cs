@@ -24,6 +24,7 @@ namespace CircuitCracker.Tests
         internal static string startLevel;
         internal static bool pausedAtStart;
         internal static string startDialog;
+        internal static TimeSpan gameTime;
         static readonly BlockingCollection<Action> actions = new BlockingCollection<Action>();
         readonly Thread thread;
 
@@ -32,6 +33,7 @@ namespace CircuitCracker.Tests
             public Driver(Game game) : base(game) { }
             public override void Update(GameTime gameTime)
             {
+                GameFixture.gameTime = gameTime.TotalGameTime;
                 if (actions.TryTake(out Action action))
                     action();
             }

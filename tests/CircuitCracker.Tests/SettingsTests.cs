@@ -47,6 +47,16 @@ namespace CircuitCracker.Tests
             Choose(1, 0);
             Assert.Equal(new Point(1088, 576), On(() => game.Window.ClientBounds.Size));
 
+            var fullscreen = Children(rows[2])[1];
+            Click(ScreenPos(fullscreen));
+            Assert.True(Game.settings.fullscreen);
+            // the board fills the display, not the stored resolution
+            float tile = On(() => LevelRenderer.WorldToScreenPos(Vector2.UnitX).X - LevelRenderer.WorldToScreenPos(Vector2.Zero).X);
+            Assert.Equal(On(() => game.GraphicsDevice.Viewport.Width) / 34f, tile, 0.2);
+            Click(ScreenPos(fullscreen));
+            Assert.False(Game.settings.fullscreen);
+            Assert.Equal(new Point(1088, 576), On(() => game.Window.ClientBounds.Size));
+
             Choose(3, 0);
             Assert.Equal(0, Game.settings.sprintMode);
             Choose(3, 1);
@@ -79,6 +89,22 @@ namespace CircuitCracker.Tests
             Load(new Level().Obj(4, 4, 15, data: "kept"));
             Assert.True(Tile(4, 4).source);
             Assert.Equal(Sprites.LevelLinkComplete, Get<Sprite>(Get<object>(Tile(4, 4).obj, "button"), "sprite").rect);
+        }
+
+        [Fact]
+        public void PlayedTimeIsCountedInRealSecondsAtEveryGameSpeed()
+        {
+            Load(new Level());
+            (float, double) Now() => On(() => (Get<float>(Get<object>(typeof(Stats), "current"), "time"), gameTime.TotalSeconds));
+            foreach (float tickTime in new[] { 0.02f, 0.01f })
+            {
+                On(() => Game.SetTickTime(tickTime));
+                var start = Now();
+                Frames(300);
+                var end = Now();
+                Assert.Equal(end.Item2 - start.Item2, end.Item1 - start.Item1, 0.05);
+            }
+            On(() => Game.SetTickTime(0.02f));
         }
 
         [Fact]

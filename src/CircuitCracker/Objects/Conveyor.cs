@@ -119,8 +119,8 @@ namespace CircuitCracker.LevelObjects
 		{
 			if (soundActive)
 			{
-				float volume = nSoundsActive >= 64 ? 0.9f : 0.1f + (nSoundsActive / 80f);
 				nSoundsActive--;
+				float volume = nSoundsActive >= 64 ? 0.9f : 0.1f + (nSoundsActive / 80f);
 
 				if (nSoundsActive == 0)
 				{

@@ -214,7 +214,7 @@ namespace CircuitCracker.UI
         public void SetOptions(string[] options, int selected = 0)
         {
             this.options = options;
-            this.current = Utilities.Clamp(selected, 0, options.Length);
+            this.current = Utilities.Clamp(selected, 0, options.Length - 1);
             Button[] buttons = new Button[options.Length];
             for (int i = 0; i < buttons.Length; i++)
             {
@@ -222,6 +222,7 @@ namespace CircuitCracker.UI
                 buttons[i] = new Button(options[i], () => SetValue(j, true));
                 buttons[i].SetAnchors(AnchorX.Stretch, AnchorY.Top);
             }
+            menu?.Remove();
             menu = new VerticalLayout(2, buttons);
             menu.SetParent(blocker);
             SetValue(current, false);
@@ -234,7 +235,7 @@ namespace CircuitCracker.UI
 
         public void SetValue(int value, bool callback = false)
         {
-            current = Utilities.Clamp(value, 0, options.Length);
+            current = Utilities.Clamp(value, 0, options.Length - 1);
             if (callback && this.callback != null) this.callback(current);
             SetText(options[current], false);
             Hide();
@@ -327,19 +328,19 @@ namespace CircuitCracker.UI
 
         public override int Width()
         {
-            return texture != null ? texture.Width : sourceRect.Width;
+            return sourceRect.Width;
         }
 
         public override int Height()
         {
-            return texture != null ? texture.Height : sourceRect.Height;
+            return sourceRect.Height;
         }
 
         internal override void Render(SpriteBatch spriteBatch, Texture2D tex)
         {
             base.Render(spriteBatch, tex);
             if (texture != null)
-                spriteBatch.Draw(texture, new Rectangle(rect.Location, texture.Bounds.Size), sourceRect, color);
+                spriteBatch.Draw(texture, new Rectangle(rect.Location, sourceRect.Size), sourceRect, color);
             else spriteBatch.Draw(tex, rect, sourceRect, color);
         }
     }
