@@ -95,14 +95,14 @@ namespace CircuitCracker.Tests
         public void PlayedTimeIsCountedInRealSecondsAtEveryGameSpeed()
         {
             Load(new Level());
-            (float, double) Now() => On(() => (Get<float>(Get<object>(typeof(Stats), "current"), "time"), gameTime.TotalSeconds));
+            (float played, double game) Now() => On(() => (Get<float>(Get<object>(typeof(Stats), "current"), "time"), gameTime.TotalSeconds));
             foreach (float tickTime in new[] { 0.02f, 0.01f })
             {
                 On(() => Game.SetTickTime(tickTime));
                 var start = Now();
                 Frames(300);
                 var end = Now();
-                Assert.Equal(end.Item2 - start.Item2, end.Item1 - start.Item1, 0.05);
+                Assert.Equal(end.game - start.game, end.played - start.played, 0.05);
             }
             On(() => Game.SetTickTime(0.02f));
         }
