@@ -118,7 +118,7 @@ namespace CircuitCracker
             {
                 if (tile.Wire != 0)
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < nDirs; i++)
                     {
                         int layer = tile.GetWireLayer(i);
                         if (layer != -1 && tile.signalStrength[layer] == 0 && tile.nextStrength[layer] == 0)

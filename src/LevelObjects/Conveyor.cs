@@ -81,11 +81,9 @@ namespace CircuitCracker.LevelObjects
 				}
 			}
 
-			int spriteY = movedSprite.Y;
-			if (spriteY >= 192) spriteY = 160;
-			else spriteY++;
+			if (movedSprite.Y >= 192) movedSprite.Y = Sprites.Conveyor.Y;
+			else movedSprite.Y++;
 
-			movedSprite.Y = spriteY;
 			sprite.rect = movedSprite;
 		}
 

@@ -70,7 +70,7 @@ namespace CircuitCracker.LevelObjects
 
                 hitFixture = null;
                 Game.world.RayCast(RayCastCallback, collider.Position, collider.Position + movedir * direction);
-                if (hitFixture != null && (hitFixture.Body.Tag as Moveable) is Moveable moveable && moveable.Pushable)
+                if (hitFixture != null && hitFixture.Body.Tag is Moveable moveable && moveable.Pushable)
                 {
                     if (currentSprite >= pushing.Length)
                         currentSprite = 0;

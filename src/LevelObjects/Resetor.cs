@@ -58,8 +58,7 @@ namespace CircuitCracker.LevelObjects
 
             if (blockBlinks > 0)
             {
-                Color blockedColor = error;
-                arrowSprite.color = blockBlinks % 20 >= 10 ? blockedColor * 0.8f : blockedColor * 0.2f;
+                arrowSprite.color = blockBlinks % 20 >= 10 ? error * 0.8f : error * 0.2f;
                 blockBlinks--;
             }
 

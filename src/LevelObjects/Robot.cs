@@ -152,9 +152,9 @@ namespace CircuitCracker.LevelObjects
 
         bool OnCollision(Fixture fixtureA, Fixture fixtureB, tainicom.Aether.Physics2D.Dynamics.Contacts.Contact contact)
         {
-            if ((fixtureB.Body.Tag as Player) != null)
+            if (fixtureB.Body.Tag is Player player)
             {
-                (fixtureB.Body.Tag as Player).Damage();
+                player.Damage();
             }
             return true;
         }
